@@ -74,7 +74,7 @@ namespace KFdPargeWCF
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Call("Generic", pDataIN);
+            Call("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
@@ -99,18 +99,18 @@ namespace KFdPargeWCF
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Call("GenerarRMT", pDataIN);
+            Call("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Call("AsignaEmpresa", pDataIN);
+            Call("AsignaEmpresa", (object)pDataIN);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Call("EjecutarSQL", pDataIN);
+            Call("EjecutarSQL", (object)pDataIN);
             pDataOUT = pDataIN;
             pStError = Convert.ToString(pDataIN.ElementAtOrDefault(0)) == "" ? "EjecutarSQL: el texto SQL está vacío" : "";
             return pStError == "" ? 0 : 1;
@@ -131,7 +131,7 @@ namespace KFdPargeWCF
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            return Provider("AS_DataRequest", ProviderName, Data);
+            return Provider("AS_DataRequest", ProviderName, (object)Data);
         }
 
         public object AS_GetProviderNames()
