@@ -17,7 +17,7 @@ namespace KFdPargeBD.Tests
     /// </summary>
     public class KFdPargeTests : IDisposable
     {
-        readonly string port;
+        readonly int port;
         ServiceHost host;
         readonly StringWriter log = new StringWriter();
 
@@ -25,10 +25,10 @@ namespace KFdPargeBD.Tests
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Console.SetOut(log);
-            host = KFdPargeService.Start(int.Parse(port), "dspEmpleados", "dspCargos");
+            host = KFdPargeService.Start(port, "dspEmpleados", "dspCargos");
         }
 
         public void Dispose()
@@ -39,7 +39,7 @@ namespace KFdPargeBD.Tests
         KFdParge Connect()
         {
             KFdParge parge = new KFdParge();
-            parge.Set_Appserver("localhost", port);
+            parge.Set_Appserver("localhost", port.ToString());
             return parge;
         }
 
@@ -56,7 +56,7 @@ namespace KFdPargeBD.Tests
         {
             host.Abort();
             log.GetStringBuilder().Clear();
-            host = KFdPargeService.Start(int.Parse(port), "dspEmpleados", "dspCargos");
+            host = KFdPargeService.Start(port, "dspEmpleados", "dspCargos");
         }
 
         [Fact]
