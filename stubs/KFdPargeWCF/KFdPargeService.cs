@@ -112,8 +112,13 @@ namespace KFdPargeWCF
         {
             Call("EjecutarSQL", (object)pDataIN);
             pDataOUT = pDataIN;
-            pStError = Convert.ToString(pDataIN.ElementAtOrDefault(0)) == "" ? "EjecutarSQL: el texto SQL está vacío" : "";
-            return pStError == "" ? 0 : 1;
+            if (Convert.ToString(pDataIN.ElementAtOrDefault(0)) == "")
+            {
+                pStError = "EjecutarSQL: el texto SQL está vacío";
+                return 1;
+            }
+            pStError = "";
+            return 0;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
