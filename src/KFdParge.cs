@@ -530,13 +530,18 @@ namespace KFdPargeBD
             }
         }
         /// <summary>
-        /// Replaces the channel without closing the previous one. Each new channel starts a session
-        /// that needs ProgramLogin before use.
+        /// Replaces the channel, aborting the previous one and its server session: after a dropped
+        /// connection Close would throw or wait. Each new channel starts a session that needs
+        /// ProgramLogin before use.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKFdPargeWCF>(valueA, valueB).Channel;
         }
 
