@@ -15,7 +15,7 @@ namespace KFdPargeBD
     [ComVisible(true)]
     public interface IKFdParge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);        
         System.DateTime BuscarFechaServidor();
@@ -58,8 +58,8 @@ namespace KFdPargeBD
         /// <summary>
         /// Endpoint values kept so InicializaServer can rebuild the channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         #endregion
   
@@ -523,7 +523,7 @@ namespace KFdPargeBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -534,15 +534,15 @@ namespace KFdPargeBD
         /// connection Close would throw or wait. Each new channel starts a session that needs
         /// ProgramLogin before use.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKFdPargeWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKFdPargeWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
