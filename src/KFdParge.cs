@@ -123,7 +123,7 @@ namespace KFdPargeBD
 
             object[] arr;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 arr = (object[])Params;
             }
@@ -431,8 +431,7 @@ namespace KFdPargeBD
             try
             {
                 object[] arrparams = (object[])pDataIN;
-                int resultado = com.GenerarRMT(arrparams);
-                return resultado;
+                return com.GenerarRMT(arrparams);
             }
             catch (FaultException ex)
             {
